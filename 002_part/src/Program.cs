@@ -87,9 +87,9 @@ internal static class Program
     {
         public Fenster()
         {
-            // Default CreateParams give an invisible window that exists only to receive the hotkey
-            // message.
-            CreateHandle(new CreateParams());
+            // Default CreateParams with an empty caption give an invisible window that exists only to
+            // receive the hotkey message.
+            CreateHandle(new CreateParams { Caption = "" });
         }
 
         protected override void WndProc(ref Message m)
