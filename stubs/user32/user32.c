@@ -29,10 +29,9 @@ static void *lauschen(void *arg)
 
 int RegisterHotKey(void *hwnd, int id, int mods, int vk)
 {
-    pthread_t t;
-    if (!dpy && XInitThreads() && (dpy = XOpenDisplay(NULL)))
-        pthread_create(&t, NULL, lauschen, NULL);
-    if (!dpy || ziel) return 0;
+    static pthread_t t;
+    if (!dpy && !(XInitThreads() && (dpy = XOpenDisplay(NULL)))) return 0;
+    if (ziel) return 0;
     unsigned xm = (mods & 1 ? Mod1Mask : 0) | (mods & 2 ? ControlMask : 0) |
                   (mods & 4 ? ShiftMask : 0) | (mods & 8 ? Mod4Mask : 0);
     int keycode = XKeysymToKeycode(dpy, vk);
@@ -43,6 +42,7 @@ int RegisterHotKey(void *hwnd, int id, int mods, int vk)
     XSetErrorHandler(vorher);
     if (abgelehnt) return 0;
     kennung = id; taste = keycode; xmods = xm; ziel = (Window)hwnd;
+    if (!t) pthread_create(&t, NULL, lauschen, NULL); /* only now: it would take the error above */
     return 1;
 }
 
