@@ -47,6 +47,12 @@ public class AufgabenTests
             Assert.Equal("aufgaben.example/", form.Text);
             cw.Link("https://aufgaben.example/liste", false);
             Assert.Equal("aufgaben.example/liste", form.Text);
+            string skript = Temp();
+            File.WriteAllText(skript, "#!/bin/sh\ntouch $0.lief");
+            Process.Start("chmod", "+x " + skript).WaitForExit();
+            cw.Link(skript, false);
+            Thread.Sleep(1000);
+            Assert.False(File.Exists(skript + ".lief"));
         }
     }
 
@@ -98,7 +104,6 @@ public class HotkeyTests
         return p.ExitCode == 0;
     }
 
-    // up to 30 s: schritt, then bedingung
     static bool Warten(Func<bool> bedingung, string schritt)
     {
         for (int i = 0; i < 15; i++) { Xdotool(schritt); Thread.Sleep(2000); if (bedingung()) return true; }

@@ -84,6 +84,8 @@ class MainForm : Form
 
     static void Oeffnen(string uri)
     {
+        Uri u; // nur Web-Adressen
+        if (!Uri.TryCreate(uri, UriKind.Absolute, out u) || u.Scheme != "https" && u.Scheme != "http") return;
         try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(uri) { UseShellExecute = true }); }
         catch { }
     }

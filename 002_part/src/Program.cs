@@ -58,6 +58,7 @@ internal static class Program
         foreach (Process laufend in Process.GetProcessesByName("Aufgaben"))
         {
             IntPtr fenster = laufend.MainWindowHandle;
+            laufend.Dispose();
             // Instances without a main window are skipped; if none has one, a new one is started.
             if (fenster != IntPtr.Zero)
             {
@@ -73,11 +74,11 @@ internal static class Program
             if (File.Exists(exe))
             {
                 var info = new ProcessStartInfo(exe) { UseShellExecute = true, WorkingDirectory = Path.GetDirectoryName(exe) };
-                Process.Start(info);
+                Process.Start(info)?.Dispose();
             }
             else
             {
-                Process.Start(new ProcessStartInfo(Url) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(Url) { UseShellExecute = true })?.Dispose();
             }
         }
         catch { }

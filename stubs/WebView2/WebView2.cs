@@ -1,5 +1,5 @@
 // Stand-in for the WebView2 runtime off Windows (Linux has no such browser engine): only what MainForm uses.
-// The control is an address line: Enter follows a link to the typed address, Shift+Enter asks for a new window.
+// Its address line stands for the page: Enter follows a link, Shift+Enter asks for a new window.
 using System;
 using System.Drawing;
 using System.IO;
@@ -13,9 +13,9 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2Environment
     {
-        // fails like a missing runtime when the user data folder cannot be made
-        public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null,
-            string userDataFolder = null, CoreWebView2EnvironmentOptions options = null)
+        // fails like a missing runtime without its data folder
+        public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder,
+            string userDataFolder, CoreWebView2EnvironmentOptions options)
         {
             Directory.CreateDirectory(userDataFolder);
             return Task.FromResult(new CoreWebView2Environment());
@@ -64,7 +64,7 @@ namespace Microsoft.Web.WebView2.Core
             DocumentTitleChanged?.Invoke(this, null);
         }
 
-        // a link on the page; newWindow: the link asks for a new window. The line shows the page until it changes.
+        // a link; the line shows the page until it changes
         internal void Link(string uri, bool newWindow)
         {
             view.Text = seite;
@@ -81,7 +81,7 @@ namespace Microsoft.Web.WebView2.WinForms
         public Color DefaultBackgroundColor { get { return BackColor; } set { BackColor = value; } }
         public CoreWebView2 CoreWebView2 { get; private set; }
 
-        public Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null)
+        public Task EnsureCoreWebView2Async(CoreWebView2Environment environment)
         {
             CoreWebView2 = new CoreWebView2(this);
             return Task.FromResult(0);

@@ -12,7 +12,6 @@ static unsigned xmods;
 
 static int fehler(Display *d, XErrorEvent *e) { abgelehnt = 1; return 0; }
 
-/* posts WM_HOTKEY through Mono's "_SWF_PostMessageAtom" for each press of the grabbed key */
 static void *lauschen(void *arg)
 {
     for (XEvent ev;;) {
